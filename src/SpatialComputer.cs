@@ -42,7 +42,7 @@ public class SpatialComputer: MonoBehaviour {
 		startSim = start;
 	}
 
-	public virtual void UpdateRadius (int radius) {
+	public virtual void UpdateRadius (float radius) {
 		neighborRadius = radius;
 		// The same radius also sizes the overlap sphere each device searches every frame.
 		bridge.SetRange ((int)neighborRadius);
