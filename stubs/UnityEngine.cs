@@ -256,17 +256,12 @@ namespace UnityEngine {
 		public Material (Shader shader) {}
 	}
 
-	// A line is only its points; nothing is drawn.
+	// Nothing is drawn, and nothing reads a line's points back.
 	public class LineRenderer : Component {
 		public Material material;
-		public Vector3[] positions = new Vector3[0];
 		public void SetWidth (float start, float end) {}
-		public void SetVertexCount (int count) {
-			Array.Resize (ref positions, count);
-		}
-		public void SetPosition (int index, Vector3 position) {
-			positions[index] = position;
-		}
+		public void SetVertexCount (int count) {}
+		public void SetPosition (int index, Vector3 position) {}
 	}
 
 	// Keeps which clip plays.
