@@ -31,6 +31,8 @@ public class Visualizer : MonoBehaviour
 	private GameObject mainCamera;
 	private Camera mrapCamera;
 	
+	private Material linkMaterial;
+	
 	// Public Member Data
 	public string stringToEdit;
 	
@@ -363,7 +365,9 @@ public class Visualizer : MonoBehaviour
 		if(lr != null)
 		{
 			//set the material for the linerenderer
-			lr.material = new Material(Shader.Find("Particles/Additive"));
+			if(linkMaterial == null)
+				linkMaterial = new Material(Shader.Find("Particles/Additive"));
+			lr.material = linkMaterial;
 			
 			//set its width
 			lr.SetWidth(0.2f, 0.2f);

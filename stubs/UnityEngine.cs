@@ -252,8 +252,12 @@ namespace UnityEngine {
 		}
 	}
 
+	// Counts the materials made.
 	public class Material {
-		public Material (Shader shader) {}
+		public static int made;
+		public Material (Shader shader) {
+			made++;
+		}
 	}
 
 	// Nothing is drawn, and nothing reads a line's points back.

@@ -134,6 +134,7 @@ public class JobTests {
 	[Fact]
 	public void CShowsALineBetweenEveryTwoAgentsInRangeRebuiltEachFrame () {
 		host.Frame ("");
+		int made = Material.made;
 		for (int i = 0; i < 30; i++)
 			Place (i.ToString (), i % 6 * 90, i / 6 * 90);
 		Place ("1", 3, 0);
@@ -141,6 +142,7 @@ public class JobTests {
 		Place ("2", 0, 20);
 		Assert.EndsWith ("lines 6", host.Frame (""));
 		Assert.EndsWith ("lines 0", host.Frame ("c"));
+		Assert.Equal (made + 1, Material.made);
 	}
 
 	[Fact]
