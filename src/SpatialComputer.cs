@@ -49,7 +49,7 @@ public class SpatialComputer: MonoBehaviour {
 	}
 
 	public virtual void UpdateScript (string script) {
-		Debug.Log(("Update the script to: " + script));
+		Debug.Log("Update the script to: " + script);
 		int success = bridge.CompileProgram (controller, script);
 		// On failure the existing device machines are left as they are.
 		if (success == 1) {
@@ -60,8 +60,7 @@ public class SpatialComputer: MonoBehaviour {
 	}
 
 	public virtual void CreateDevice (int deviceId) {
-		GameObject deviceObj = null;
-		deviceObj = Instantiate(prefab, new Vector3(0.0f, initialY, 0.0f), Quaternion.identity) as GameObject;
+		GameObject deviceObj = Instantiate(prefab, new Vector3(0.0f, initialY, 0.0f), Quaternion.identity) as GameObject;
 		deviceObj.name=System.Convert.ToString(deviceId);
 		Device d = (Device)deviceObj.GetComponent (typeof(Device));
 		d.Init (deviceId, this, defaultSpeed);

@@ -40,7 +40,7 @@ public class Visualizer : MonoBehaviour
 	{
 		Debug.Log("Initialize Visualizer");
 		// grab a ref to CameraController
-		var cam = (Camera)Camera.main;
+		var cam = Camera.main;
 		cam_scrpt = (CameraController)cam.GetComponent(typeof(CameraController));
 		
 		// The editor buffer starts from the program held by the SpatialComputer on this object.
