@@ -36,13 +36,13 @@ public class Device : MonoBehaviour {
 		if(bridge != null) bridge.SetPosition (machine, transform.position.x, transform.position.z, transform.position.y);
 	}
 	
-	public virtual void InformNeighbors (float nr, string nt) {
+	public virtual void InformNeighbors (float radius, string neighborTag) {
 		// The device's own collider is inside the sphere too, so it also reports itself, with a
 		// zero vector.
-		Collider[] colliders = Physics.OverlapSphere(transform.position, nr);
+		Collider[] colliders = Physics.OverlapSphere(transform.position, radius);
 		foreach (Collider c in colliders) {
 			Device d = (Device) c.GetComponent (typeof(Device));
-			if (d != null && d.tag == nt) {
+			if (d != null && d.tag == neighborTag) {
 				Vector3 sensed = (transform.position - d.transform.position);
 				bridge.ReceiveMessage (machine, d.machine, sensed);
 			}
