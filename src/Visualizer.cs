@@ -279,7 +279,7 @@ public class Visualizer : MonoBehaviour
 			
 			GUI.BeginGroup(new Rect(Screen.width / 2 - 250, Screen.height / 2 - 300, guiWidth, guiHeight));
 			int rectWidth = guiWidth - 60;
-			GUI.Box(new Rect(0, 0, 500, 500), "Key Command Help");
+			GUI.Box(new Rect(0, 0, guiWidth, 500), "Key Command Help");
 			
 			GUI.BeginGroup(new Rect(30, 40, rectWidth, 190));
 			GUI.Box(new Rect(0, 0, rectWidth, 190), "Camera Controls");
@@ -348,9 +348,9 @@ public class Visualizer : MonoBehaviour
 					continue;
 				
 				// The line uses the positions at this moment; the next update rebuilds it.
-				GameObject lo = createLink(agentA.transform.position, agentB.transform.position);
-				if(lo != null)
-					connections.Add(lo);
+				GameObject link = createLink(agentA.transform.position, agentB.transform.position);
+				if(link != null)
+					connections.Add(link);
 			}
 		}
 	}
